@@ -1,5 +1,5 @@
 using Welsaro.Components.PlugIns;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 using System;
 using System.Configuration;

@@ -22,7 +22,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 		}
 		public EchoRequest(uint sequenceNumber, uint sessionID, ushort requestResponsePacketLength, ushort requestResponsePacketCount)
 		{
-			MessageType = 0xED00;
+			MessageType = MessageEnums.EchoRequestMessageType;
 			SessionID = sessionID;
 			SequenceNumber = sequenceNumber;
 			RequestResponseLength = requestResponsePacketLength;

@@ -7,7 +7,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
         /// <summary>
         /// EchoResponse writes its type value big-endian as the first two bytes.
         /// </summary>
-        public const ushort EchoRequestMessageType = 60608;  // values from 60608-60623 are undefined
+        public const ushort EchoRequestMessageType = 0xED00;  // the type EchoRequest writes
         public const ushort EchoResponseMessageType = 60609;   // values from 60609-60623 are undefined
     }
 }

@@ -13,6 +13,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
     /// machine running them.
     /// </summary>
     [TestFixture]
+    [Category("Performance")]
     public class PerformanceTests
     {
 
@@ -28,12 +29,6 @@ namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
         public void TearDown()
         {
             System.Console.WriteLine("*** In TearDown() ***\n");
-        }
-
-        [Test]
-        public void TestIt()
-        {
-            Assert.That(true);
         }
 
         /// <summary>
@@ -215,8 +210,8 @@ namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
                 tput = dts.CurrentThroughput_kbps(1);
             }
 
-            // Nothing is asserted here. The timings and throughput are only printed.
             Console.WriteLine("1000 calculate throughput{0}, tput={1}", sw.Elapsed, tput);
+            Assert.That(tput, Is.EqualTo(800).Within(1).Percent);
         }
 
 

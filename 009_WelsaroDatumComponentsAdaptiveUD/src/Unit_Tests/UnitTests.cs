@@ -10,40 +10,6 @@ using System.Diagnostics;
 namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
 {
     [TestFixture]
-    public class TimerTests
-    {
-        [Test]
-        public void TestSleepResolution()
-        {
-            int num_to_run = 100;
-            double mean = 0.0;
-            double max = -1000.0;
-            double min = 1000.0;
-            for (int i = 0; i < num_to_run; i++)
-            {
-                // Measures how long a 1 ms sleep really takes on this machine's timer.
-                double result = TestSleep(1);
-                if (result > max) max = result;
-                if (result < min) min = result;
-                mean += result;
-            }
-
-            // Only prints its results and asserts nothing.
-            Console.WriteLine("Min:{0:.0}ms Mean:{1:.0}ms  Max:{2:.0}ms", min, mean / num_to_run, max);
-        }
-
-        private double TestSleep(int millisSeconds)
-        {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-
-            Thread.Sleep(millisSeconds);
-
-            return sw.Elapsed.TotalMilliseconds;
-        }
-    }
-
-    [TestFixture]
     public class UnitTests
     {
         [SetUp]
@@ -56,12 +22,6 @@ namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
         public void TearDown()
         {
             Console.WriteLine("*** In TearDown() ***\n");
-        }
-
-        [Test]
-        public void TestIt()
-        {
-            Assert.That(true);
         }
 
         [Test]
@@ -122,8 +82,13 @@ namespace Welsaro.Datum.Components.AdaptiveUDP.Unit_Tests
     			tracker.ReceivedPacket(x, 666);
             }
             
-            // This has no assertions, so it only checks that the calls do not throw.
-            tracker.CalculateStats(1000);
+            // Only 800-999 are left in the ring: the even ones arrive, the odd ones below the
+            // highest received (999 is still queued) are missing.
+            PacketTrackerStats stats = tracker.CalculateStats(1000);
+            Assert.That(stats.ReceivedPacketCount, Is.EqualTo(100));
+            Assert.That(stats.DroppedPacketCount, Is.EqualTo(99));
+            Assert.That(stats.QueuedPacketCount, Is.EqualTo(1));
+            Assert.That(stats.TotalPacketsReceived, Is.EqualTo(500));
         }
         
         [Test]
