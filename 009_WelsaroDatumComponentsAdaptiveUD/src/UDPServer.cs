@@ -23,7 +23,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             _localPort = localPort;
         }
 
-        public void Start()
+        public virtual void Start()
         {
             AddressFamily family = networkIPAddress.AddressFamily;
             IPAddress anyAddress = family == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
@@ -34,7 +34,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             AsyncBeginReceive();
         }
 
-        public void Stop()
+        public virtual void Stop()
         {
             _running = false;
             _socket.Close();
@@ -74,9 +74,16 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             if (!_running)
                 return;
 
-            AsyncBeginReceive();
-            if (received)
-                PacketReceived(buffer);
+            // handled before the next receive starts, so packets are handled in arrival order
+            try
+            {
+                if (received)
+                    PacketReceived(buffer);
+            }
+            finally
+            {
+                AsyncBeginReceive();
+            }
         }
 
         public void AsyncBeginSend(UDPPacketBuffer buffer)

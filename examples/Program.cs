@@ -1,0 +1,23 @@
+using System;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short example per library part, picked by the first argument.
+    /// </summary>
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "udp":
+                    AdaptiveUdpExample.Run(args);
+                    break;
+                default:
+                    Console.WriteLine("usage: Examples.exe udp PORT");
+                    break;
+            }
+        }
+    }
+}
