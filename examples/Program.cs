@@ -14,8 +14,11 @@ namespace Examples
                 case "udp":
                     AdaptiveUdpExample.Run(args);
                     break;
+                case "activation":
+                    ActivationExample.Run(args);
+                    break;
                 default:
-                    Console.WriteLine("usage: Examples.exe udp PORT");
+                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL");
                     break;
             }
         }

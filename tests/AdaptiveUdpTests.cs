@@ -18,7 +18,7 @@ namespace Tests
         [SetUp]
         public void SetUp()
         {
-            _port = FreeUdpPort();
+            _port = Ports.FreeUdpPort();
             _server = new UDPEchoServer(_port, IPAddress.Loopback);
             _server.Start();
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -30,12 +30,6 @@ namespace Tests
         {
             _udp.Close();
             _server.Stop();
-        }
-
-        internal static int FreeUdpPort()
-        {
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
         }
 
         private byte[] Exchange(byte[] request)
@@ -87,7 +81,7 @@ namespace Tests
         public void ConnectionTestPassesAgainstTheServerAndFailsWhereNothingAnswers()
         {
             Assert.That(new UDPConnectionTest(0, "127.0.0.1", _port, IPAddress.Loopback).StartTest(5, 100), Is.True);
-            Assert.That(new UDPConnectionTest(0, "127.0.0.1", FreeUdpPort(), IPAddress.Loopback).StartTest(3, 100), Is.False);
+            Assert.That(new UDPConnectionTest(0, "127.0.0.1", Ports.FreeUdpPort(), IPAddress.Loopback).StartTest(3, 100), Is.False);
         }
 
         [Test]
@@ -113,7 +107,7 @@ namespace Tests
         [Test]
         public void EchoClientFailsToStartWhereNothingAnswers()
         {
-            UDPEchoClient client = new UDPEchoClient(0, "127.0.0.1", "127.0.0.1", FreeUdpPort(), 100, 200, 10);
+            UDPEchoClient client = new UDPEchoClient(0, "127.0.0.1", "127.0.0.1", Ports.FreeUdpPort(), 100, 200, 10);
             AUDPException e = Assert.Throws<AUDPException>(() => client.StartSession());
             Assert.That(e.ErrorCode, Is.EqualTo(1015));
         }
@@ -122,7 +116,7 @@ namespace Tests
         public void SimpleClientKeepsItsInFlightLimit()
         {
             // nothing answers, so the client stops sending once 8 requests are in flight
-            UDPEchoClientSimple client = new UDPEchoClientSimple(0, "127.0.0.1", "127.0.0.1", FreeUdpPort(), 100, 200, 10, 8, 1);
+            UDPEchoClientSimple client = new UDPEchoClientSimple(0, "127.0.0.1", "127.0.0.1", Ports.FreeUdpPort(), 100, 200, 10, 8, 1);
             Thread runner = new Thread(client.Run);
             runner.Start();
             Thread.Sleep(500);
