@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welsaro.Datum.Utils;
+using GarminGPS = Welsaro.Components.GarminGPS18.GarminGPS18;
 
 namespace Datum
 {

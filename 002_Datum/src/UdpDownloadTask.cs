@@ -339,7 +339,7 @@ namespace Datum
 
         public override Task Clone()
         {
-            UdpDownloadTask copy = new UdpDownloadTask();
+            UdpDownloadTask copy = (UdpDownloadTask)Activator.CreateInstance(GetType());
             copy.Name = name;
             copy.Type = type;
             copy.Server = server;

@@ -5,11 +5,12 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
+using Welsaro.Datum.Utils;
 
 
 namespace Welsaro.Components.GarminGPS18
 {
-    public class GarminGPS18
+    public class GarminGPS18 : IGPSProvider
     {
         #region CONSTANTS
         public static Guid garmin_guid = new Guid("2C9C45C2-8E7D-4C08-A12D-816BBAE722C0");
@@ -221,6 +222,14 @@ namespace Welsaro.Components.GarminGPS18
         #endregion
 
         #region PUBLIC FUNCTIONS
+        /// <summary>
+        /// True when a Garmin USB interface (VID_091E, PID_0003) is present.
+        /// </summary>
+        public bool IsDevicePresent()
+        {
+            return NativeDefinitions.CheckForDeviceByGuid(garmin_guid, "PID_0003", "VID_091E");
+        }
+
         /// <summary>
         /// Opens the device, reads the bulk-out packet size, sends a type 0, ID 5 packet, and polls
         /// up to 10 times, 100 ms apart, for a type 0, ID 6 reply. Returns false only when no
@@ -631,7 +640,7 @@ namespace Welsaro.Components.GarminGPS18
                     Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
                     SetupDiGetDeviceInterfaceDetail(iD, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
                     // The path string starts right after the 4-byte cbSize field.
-                    IntPtr pDevicePathName = (IntPtr)((int)iPtrDidd + 4);
+                    IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);
                     string mystring = Marshal.PtrToStringAuto(pDevicePathName);
                     ar_filenames[mm_index] = mystring;
                     
@@ -708,7 +717,7 @@ namespace Welsaro.Components.GarminGPS18
                 IntPtr iPtrDidd = Marshal.AllocHGlobal(size_needed);
                 Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
                 SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
-                IntPtr pDevicePathName = (IntPtr)((int)iPtrDidd + 4);
+                IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);
                 string mystring = Marshal.PtrToStringAuto(pDevicePathName);
                 ar_filenames[mm_index] = mystring;
 
@@ -770,7 +779,7 @@ namespace Welsaro.Components.GarminGPS18
                     IntPtr iPtrDidd = Marshal.AllocHGlobal(size_needed);
                     Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
                     SetupDiGetDeviceInterfaceDetail(h, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
-                    IntPtr pDevicePathName = (IntPtr)((int)iPtrDidd + 4);        
+                    IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);        
                     ar_pPDevicePathName[mm_index] = pDevicePathName;
                     string mystring = Marshal.PtrToStringAuto(pDevicePathName);
                     ar_filenames[mm_index] = mystring;

@@ -1,0 +1,8 @@
+namespace Datum
+{
+    public enum PerformanceGrade
+    {
+        enPass,
+        enFail
+    }
+}
