@@ -13,15 +13,13 @@ using System.Xml.Linq;
 
 namespace StandIns
 {
-    public class ActivationServerStandIn
+    public class ActivationServerStandIn : HttpStandIn
     {
         public const string Refusal = "com.veldelix.activation.exceptions.CustomerActivationCodeNotFound:No licence is held by this activation server";
 
-        private readonly HttpListener _listener = new HttpListener();
 
-        public ActivationServerStandIn(string prefix)
+        public ActivationServerStandIn(string prefix) : base(prefix)
         {
-            _listener.Prefixes.Add(prefix);
         }
 
         public static string PrefixFor(string portOrUrl)
@@ -30,35 +28,7 @@ namespace StandIns
             return int.TryParse(portOrUrl, out port) ? "http://127.0.0.1:" + port + "/" : portOrUrl;
         }
 
-        public void Start()
-        {
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            _listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-                Answer(context);
-            }
-        }
-
-        private static void Answer(HttpListenerContext context)
+        protected override void Answer(HttpListenerContext context)
         {
             string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
             XElement request = null;
@@ -77,10 +47,7 @@ namespace StandIns
                 context.Response.StatusCode = 400;
             Console.WriteLine("{0} {1}: {2}", context.Request.HttpMethod, request != null ? request.Name.ToString() : "no request", context.Response.StatusCode == 400 ? "bad request" : "refused");
 
-            byte[] bytes = Encoding.UTF8.GetBytes(reply);
-            context.Response.ContentType = "text/xml";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            Reply(context, reply);
         }
 
         static void Main(string[] args)
