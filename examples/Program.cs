@@ -17,8 +17,11 @@ namespace Examples
                 case "activation":
                     ActivationExample.Run(args);
                     break;
+                case "garmin":
+                    GarminExample.Run(args);
+                    break;
                 default:
-                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL");
+                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL | garmin");
                     break;
             }
         }
