@@ -20,8 +20,11 @@ namespace Examples
                 case "garmin":
                     GarminExample.Run(args);
                     break;
+                case "version":
+                    VersionExample.Run(args);
+                    break;
                 default:
-                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL | garmin");
+                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL | garmin | version");
                     break;
             }
         }
