@@ -35,8 +35,7 @@ namespace Tests
         private byte[] Exchange(byte[] request)
         {
             _udp.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, _port));
-            IPEndPoint from = null;
-            return _udp.Receive(ref from);
+            return ReceiveNext();
         }
 
         [Test]

@@ -15,8 +15,8 @@ namespace Tests
 {
     /// <summary>
     /// TestSetServerConfig against the directory-service stand-in. Datum's settings come from the
-    /// program's config file, so each run happens in an application domain of its own, with a
-    /// config file holding the settings of that case.
+    /// program's config file, so each run happens in Tests.ServerConfigRunner.exe, with a config
+    /// file holding the settings of that case.
     /// </summary>
     [TestFixture]
     public class ServerConfigTests

@@ -9,7 +9,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Security;
-using System.Text;
 using System.Threading;
 
 namespace StandIns
