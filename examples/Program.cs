@@ -23,8 +23,17 @@ namespace Examples
                 case "version":
                     VersionExample.Run(args);
                     break;
+                case "debug":
+                    DebugExample.Run(args);
+                    break;
+                case "plugins":
+                    PlugInExample.Run(args);
+                    break;
+                case "pipes":
+                    PipesExample.Run(args);
+                    break;
                 default:
-                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL | garmin | version");
+                    Console.WriteLine("usage: Examples.exe udp PORT | activation URL | garmin | version | debug | plugins NAME... | pipes");
                     break;
             }
         }

@@ -10,8 +10,11 @@ namespace Examples
     {
         public static void Run(string[] args)
         {
-            Console.WriteLine(VersionInformation.ProductId());
-            Console.WriteLine("{0} {1}", VersionInformation.ProductName(), VersionInformation.ProductVersion());
+            Console.WriteLine("description: {0}", VersionInformation.ProductDescription());
+            Console.WriteLine("version: {0}", VersionInformation.ProductVersion());
+            Console.WriteLine("name: {0}", VersionInformation.ProductName());
+            Console.WriteLine("title: {0}", VersionInformation.ProductTitle());
+            Console.WriteLine("id: {0}", VersionInformation.ProductId());
         }
     }
 }
