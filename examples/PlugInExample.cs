@@ -16,8 +16,10 @@ namespace Examples
             foreach (string name in args.Skip(1))
             {
                 IGPSProvider gps = (IGPSProvider)ComponentProvider.UniqueInstance.GetComponent<IGPSProvider>(name);
-                Console.WriteLine(gps == null ? "{0}: not registered" : "{0}: {1}, device present: {2}",
-                    name, gps?.GetType().FullName, gps?.IsDevicePresent());
+                if (gps == null)
+                    Console.WriteLine("{0}: not registered", name);
+                else
+                    Console.WriteLine("{0}: {1}, device present: {2}", name, gps.GetType().FullName, gps.IsDevicePresent());
             }
         }
     }
