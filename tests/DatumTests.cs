@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Datum;
@@ -65,15 +67,23 @@ namespace Tests
             Assert.That(set.Tasks[0].IPVersion, Is.EqualTo(Welsaro.Datum.Net.Connection.IPVersions.IPv6));
             Assert.That(set.Tasks[1].IPVersion, Is.EqualTo(Welsaro.Datum.Net.Connection.IPVersions.IPv4));
             Assert.That(set.GetCurrentTask(7).Name, Is.EqualTo("bw"));
-            Assert.That(set.Clone().Tasks.Select(t => t.GetType()), Is.EqualTo(set.Tasks.Select(t => t.GetType())));
+            TestSet copy = set.Clone();
+            Assert.That(copy.Tasks.Select(t => t.GetType()), Is.EqualTo(set.Tasks.Select(t => t.GetType())));
+            Assert.That(copy.Tasks[0].IPVersion, Is.EqualTo(Welsaro.Datum.Net.Connection.IPVersions.IPv6));
+            Assert.That(copy.Repeat, Is.EqualTo(3));
+            Assert.That(copy.isLocal(), Is.False);
         }
 
         [Test]
         public void TestSetWithoutAGuidIsLocal()
         {
-            TestSet set = new TestSet(Write("local.xml", "<TestSet><TaskList name='L'><Task type='WAIT' name='w' remotepath='' target='1' /></TaskList></TestSet>"));
+            string text = "<TestSet><TaskList name='L'><Task type='WAIT' name='w' remotepath='' target='1' /></TaskList></TestSet>";
+            string path = Write("local.xml", text);
+            TestSet set = new TestSet(path);
             Assert.That(set.isLocal(), Is.True);
             Assert.That(set.Tasks.Single(), Is.TypeOf<WaitTask>());
+            // loading leaves the file as it was
+            Assert.That(File.ReadAllText(path), Is.EqualTo(text));
         }
 
         private static UdpDownloadTask ParsedUdpTask()
@@ -214,7 +224,19 @@ namespace Tests
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<P id='6f9619ff-8b86-d011-b42d-00cf4fc964ff' name='Drive' ownerID='6f9619ff-8b86-d011-b42d-00cf4fc964fe' ownerName='Ann' status='Active' dateCreated='3/1/2026' />");
-            ProjectInfo info = new ProjectInfo(doc.DocumentElement);
+            // dates are read as en-US whatever the thread's culture, which stays as it was
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            ProjectInfo info;
+            try
+            {
+                info = new ProjectInfo(doc.DocumentElement);
+                Assert.That(Thread.CurrentThread.CurrentCulture.Name, Is.EqualTo("de-DE"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.That(info.Name, Is.EqualTo("Drive"));
             Assert.That(info.DateCreated, Is.EqualTo(new DateTime(2026, 3, 1)));
             Assert.That(info.DateActive, Is.EqualTo(DateTime.MinValue));

@@ -80,14 +80,15 @@ namespace Datum
 		}
 
 		/// <summary>
-		/// Copies name, file path and cloned tasks only; the guid and repeat count stay at their
-		/// defaults in the copy.
+		/// Copies name, file path, guid, repeat count and cloned tasks.
 		/// </summary>
 		public TestSet Clone()
 		{
 			TestSet copy = new TestSet();
 			copy.Name = name;
 			copy.FileSpec = filespec;
+			copy.Id = guid;
+			copy.Repeat = repeat;
 
 			foreach (Task task in Tasks)
 			{
@@ -107,8 +108,8 @@ namespace Datum
 		}
 
 		/// <summary>
-		/// Rebuilds Tasks from the XML file, then writes the document back to the same path; any
-		/// failure shows a message box and rethrows.
+		/// Rebuilds Tasks from the XML file, which is only read; any failure shows a message box and
+		/// rethrows.
 		/// </summary>
 		private void ParseFile()
 		{
@@ -239,8 +240,6 @@ namespace Datum
 						skippedTaskNames.Add(taskName);
 					}
 				}
-
-        doc.Save(filespec);
 			}
 			catch (FileNotFoundException e)
 			{

@@ -348,6 +348,7 @@ namespace Datum
             copy.MaxSegmentSize = maxSegmentSize;
             copy.Repeats = repeats;
             copy.Target = target;
+            copy.IPVersion = ipVersion;
             return copy;
         }
 

@@ -59,9 +59,8 @@ namespace Datum.Project
 
             try
             {
-                // Dates are parsed as en-US. This changes the calling thread's culture and never
-                // restores it.
-                Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+                // Dates are parsed as en-US, whatever the calling thread's culture.
+                CultureInfo enUS = CultureInfo.GetCultureInfo("en-US");
                 // id and ownerID must be valid GUIDs, or the constructor fails.
                 this.ID = new Guid(projectElement.GetAttribute("id"));
                 this.Name = projectElement.GetAttribute("name");
@@ -75,19 +74,19 @@ namespace Datum.Project
 
                 // An absent or empty date leaves the field at DateTime.MinValue. Only a present
                 // but unparseable value counts as a failure.
-                if (!string.IsNullOrEmpty(sDateCreated) && !DateTime.TryParse(sDateCreated, out DateCreated))
+                if (!string.IsNullOrEmpty(sDateCreated) && !DateTime.TryParse(sDateCreated, enUS, DateTimeStyles.None, out DateCreated))
                 {
                     DebugConsole.WriteLine(GetType(), LogLevel.Log, string.Format("Failed to parse project creation date: {0}", sDateCreated));
                     parseFailList.Add("dateCreated");
                 }
 
-                if (!string.IsNullOrEmpty(sDateActive) && !DateTime.TryParse(sDateActive, out DateActive))
+                if (!string.IsNullOrEmpty(sDateActive) && !DateTime.TryParse(sDateActive, enUS, DateTimeStyles.None, out DateActive))
                 {
                     DebugConsole.WriteLine(GetType(), LogLevel.Log, string.Format("Failed to parse project active date: {0}", sDateActive));
                     parseFailList.Add("dateActive");
                 }
 
-                if (!string.IsNullOrEmpty(sDateCompleted) && !DateTime.TryParse(sDateCompleted, out DateCompleted))
+                if (!string.IsNullOrEmpty(sDateCompleted) && !DateTime.TryParse(sDateCompleted, enUS, DateTimeStyles.None, out DateCompleted))
                 {
                     DebugConsole.WriteLine(GetType(), LogLevel.Log, string.Format("Failed to parse project complete date: {0}", sDateCompleted));
                     parseFailList.Add("dateCompleted");

@@ -25,8 +25,8 @@ namespace Datum.Help.ViewModel
         /// </summary>
         public static string ConvertToText(string rtf)
         {
-            RichTextBox rxBox = new RichTextBox { Rtf = File.ReadAllText(rtf) };
-            return rxBox.Text;
+            using (RichTextBox rxBox = new RichTextBox { Rtf = File.ReadAllText(rtf) })
+                return rxBox.Text;
         }
 
         private static string GetLicenseFileText(string filePath)
