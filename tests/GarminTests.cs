@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Datum;
 using NUnit.Framework;
 using Welsaro.Components.GarminGPS18;
@@ -35,6 +36,21 @@ namespace Tests
         }
 
         [Test]
+        public void TheDeviceOpensForOneProviderAtATime()
+        {
+            GarminGPS18 gps = new GarminGPS18();
+            Assert.That(gps.Initialize(), Is.True);
+            try
+            {
+                Assert.That(new GarminGPS18().Initialize(), Is.False);
+            }
+            finally
+            {
+                gps.StopGPS();
+            }
+        }
+
+        [Test]
         public void PacketHeaderAndDataAreReadFromBytes()
         {
             byte[] bytes = { 20, 0, 0, 0, 51, 0, 0, 0, 3, 0, 0, 0, 7, 8, 9, 0, 0 };
@@ -44,7 +60,7 @@ namespace Tests
             Assert.That(packet.mData, Is.EqualTo(new byte[] { 7, 8, 9 }));
 
             GarminGPS18.Packet_t command = new GarminGPS18.Packet_t(20, 10, 1, 49);
-            Assert.That(command.mDataSize, Is.EqualTo(512));
+            Assert.That(command.mDataSize, Is.EqualTo(1));
             Assert.That(command.mData[0], Is.EqualTo(49));
         }
 
@@ -92,6 +108,10 @@ namespace Tests
         public void OnlyTheGarminProviderIsFound()
         {
             Assert.That(GPSProviderFactory.GetProvider().Select(p => p.GetType()), Is.EqualTo(new[] { typeof(GarminGPS18) }));
+
+            IntPtr path = NativeDefinitions.GetFileNameByDevGuid(GarminGPS18.garmin_guid, "PID_0003", "VID_091E");
+            Assert.That(Marshal.PtrToStringAuto(path), Does.Contain("vid_091e&pid_0003"));
+            Marshal.FreeHGlobal(path);
         }
     }
 }

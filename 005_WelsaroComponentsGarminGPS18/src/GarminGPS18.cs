@@ -80,8 +80,8 @@ namespace Welsaro.Components.GarminGPS18
                 this.mPacketID = id;
                 this.mReserved3 = 0;
                 // Only mData[0] takes the data argument; the other 511 bytes stay zero. mDataSize
-                // is always 512, and the dataSize argument is not stored.
-                this.mDataSize = 512;
+                // declares how many of them the device reads.
+                this.mDataSize = dataSize;
                 mData = new byte[512];
                 mData[0] = data;
             }
@@ -216,7 +216,7 @@ namespace Welsaro.Components.GarminGPS18
         #region OBJECT VARIABLES
         /// <summary>
         /// gUSBPacketSize carries a number from the driver, not a pointer. DevHandle is the open
-        /// device handle, or zero when none was found.
+        /// device handle, zero when none was found, or -1 when the device could not be opened.
         /// </summary>
         public IntPtr gUSBPacketSize, DevHandle;
         #endregion
@@ -232,8 +232,9 @@ namespace Welsaro.Components.GarminGPS18
 
         /// <summary>
         /// Opens the device, reads the bulk-out packet size, sends a type 0, ID 5 packet, and polls
-        /// up to 10 times, 100 ms apart, for a type 0, ID 6 reply. Returns false only when no
-        /// device interface is found; true is returned whether or not the reply arrives.
+        /// up to 10 times, 100 ms apart, for a type 0, ID 6 reply. Returns false when no device
+        /// interface is found or it can't be opened; true is returned whether or not the reply
+        /// arrives.
         /// </summary>
         public bool Initialize()
         {
@@ -241,8 +242,9 @@ namespace Welsaro.Components.GarminGPS18
             Packet_t pv = new Packet_t((byte)0, 5, 0, 0);
             
             DevHandle = NativeDefinitions.GetDeviceHandleByGuid(garmin_guid);
-            // GetDeviceHandleByGuid returns zero when no interface of the GUID is present.
-            if (DevHandle.ToInt32() != 0)
+            // GetDeviceHandleByGuid returns zero when no interface of the GUID is present, and
+            // CreateFile's invalid handle (-1) when the device can't be opened.
+            if (DevHandle != IntPtr.Zero && DevHandle != new IntPtr(-1))
             {
                 // Fills gUSBPacketSize, which SendPacket divides by, so SendPacket must not run
                 // before this call.
@@ -350,19 +352,24 @@ namespace Welsaro.Components.GarminGPS18
         /// <summary>
         /// Closes the current handle, runs Initialize to reopen and handshake, then sends the type
         /// 20, ID 10 packet with data byte 49. The order matters because that packet needs the
-        /// reopened handle. Initialize's result is ignored and exceptions are swallowed.
+        /// reopened handle. Returns false when Initialize fails or an exception is thrown.
         /// </summary>
-        public void RestartGPS()
+        public bool RestartGPS()
         {
             try
             {
                 IntPtr hdlGarmin = NativeDefinitions.GetDeviceHandleByGuid(garmin_guid);
                 NativeDefinitions.CloseHandle(hdlGarmin);
                 NativeDefinitions.CloseHandle(DevHandle);
-                Initialize();
+                if (!Initialize())
+                    return false;
                 SendPacket(new Packet_t(20, 10, 1, 49));
+                return true;
             }
-            catch { }
+            catch
+            {
+                return false;
+            }
 
         }
 
@@ -563,7 +570,7 @@ namespace Welsaro.Components.GarminGPS18
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern IntPtr CreateFile(string lpFileName, EFileAccess dwDesiredAccess, EFileShare dwShareMode,
-            IntPtr lpSecurityAttributes, ECreationDisposition dwCreationDisposition, ECreationDisposition dwFlagsAndAttributes, IntPtr hTemplateFile);
+            IntPtr lpSecurityAttributes, ECreationDisposition dwCreationDisposition, EFileAttributes dwFlagsAndAttributes, IntPtr hTemplateFile);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern bool CloseHandle(IntPtr hObject);
@@ -707,6 +714,7 @@ namespace Welsaro.Components.GarminGPS18
                         ref interfaceData))
             {
                 int er = Marshal.GetLastWin32Error();
+                SetupDiDestroyDeviceInfoList(hInfo);
                 return IntPtr.Zero;
             }
             else
@@ -723,7 +731,7 @@ namespace Welsaro.Components.GarminGPS18
 
                 // Share mode None opens the device exclusively, so another open of the same path
                 // fails while this handle stays open.
-                retHandle = CreateFile(mystring, EFileAccess.GenericWrite | EFileAccess.GenericRead, EFileShare.None, IntPtr.Zero, ECreationDisposition.New, ECreationDisposition.OpenExisting, IntPtr.Zero);
+                retHandle = CreateFile(mystring, EFileAccess.GenericWrite | EFileAccess.GenericRead, EFileShare.None, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.Normal, IntPtr.Zero);
                 Marshal.FreeHGlobal(iPtrDidd);
 
             }
@@ -733,8 +741,9 @@ namespace Welsaro.Components.GarminGPS18
         }
 
         /// <summary>
-        /// Uses the same enumeration and upper-case matching as CheckForDeviceByGuid. Returns
-        /// IntPtr.Zero when no path contains both pid and vid.
+        /// Uses the same enumeration and upper-case matching as CheckForDeviceByGuid. Returns a copy
+        /// of the matching path, which the caller frees with Marshal.FreeHGlobal, or IntPtr.Zero
+        /// when no path contains both pid and vid.
         /// </summary>
         public static IntPtr GetFileNameByDevGuid(Guid dev_guid, string pid, string vid)
         {
@@ -804,7 +813,7 @@ namespace Welsaro.Components.GarminGPS18
 
                     if (s.Contains(pid) && s.Contains(vid))
                     {
-                        hfGarmin = ar_pPDevicePathName[n];
+                        hfGarmin = Marshal.StringToHGlobalAuto(ar_filenames[n]);
                         return hfGarmin;
                     }
                 }

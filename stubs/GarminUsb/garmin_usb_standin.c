@@ -9,7 +9,9 @@
  *   - the start-PVT command (type 20, id 10, data 49) makes later reads return PVT packets
  *     (type 20, id 51), the stop command (data 50) ends them;
  *   - interrupt-in reads give at most 64 bytes, a longer packet goes on in the next read;
- *   - ReadFile has nothing left over.
+ *   - ReadFile has nothing left over;
+ *   - CreateFile opens the existing device only (OPEN_EXISTING), for one handle at a time, as the
+ *     caller's share mode none asks; I/O answers only on that open handle.
  * The position it reports is GARMIN_STANDIN_POSITION ("lat,lon" in degrees), else 59.9139,10.7522.
  */
 #include <errno.h>
@@ -27,6 +29,8 @@
 #define INTERRUPT_DATA_SIZE 64
 #define HEADER_SIZE 12
 #define DEVICE_HANDLE ((void *)0x47)
+#define INVALID_HANDLE_VALUE ((void *)-1)
+#define OPEN_EXISTING 3
 
 static const unsigned char garmin_guid[16] = { /* 2C9C45C2-8E7D-4C08-A12D-816BBAE722C0 */
     0xC2, 0x45, 0x9C, 0x2C, 0x7D, 0x8E, 0x08, 0x4C, 0xA1, 0x2D, 0x81, 0x6B, 0xBA, 0xE7, 0x22, 0xC0 };
@@ -36,6 +40,7 @@ static const char device_path[] = "\\\\?\\usb#vid_091e&pid_0003#0001#{2c9c45c2-8
 static unsigned char pending[2048];
 static size_t pending_length;
 static int pvt_on;
+static int device_open;
 
 typedef struct { unsigned char guid[16]; } device_info_set;
 
@@ -119,17 +124,25 @@ int SetupDiDestroyDeviceInfoList(device_info_set *set)
 
 void *CreateFile(const char *name, uint32_t access, uint32_t share, void *security, uint32_t disposition, uint32_t flags, void *template_file)
 {
+    if (disposition != OPEN_EXISTING || device_open)
+        return INVALID_HANDLE_VALUE;
+    device_open = 1;
     return DEVICE_HANDLE;
 }
 
 int CloseHandle(void *handle)
 {
+    if (handle != DEVICE_HANDLE || !device_open)
+        return 0;
+    device_open = 0;
     return 1;
 }
 
 int DeviceIoControl(void *device, uint32_t code, void *in, uint32_t in_size, void *out, uint32_t out_size, uint32_t *returned, void *overlapped)
 {
     *returned = 0;
+    if (device != DEVICE_HANDLE || !device_open)
+        return 0;
     if (code == IOCTL_GARMIN_USB_BULK_OUT_PACKET_SIZE) {
         intptr_t packet_size = 64;
         memcpy(out, &packet_size, out_size < sizeof packet_size ? out_size : sizeof packet_size);
@@ -153,6 +166,8 @@ int DeviceIoControl(void *device, uint32_t code, void *in, uint32_t in_size, voi
 
 int WriteFile(void *handle, const unsigned char *buffer, int length, int *written, void *overlapped)
 {
+    if (handle != DEVICE_HANDLE || !device_open)
+        return 0;
     *written = length;
     if (length < HEADER_SIZE + 1)
         return 1;  /* the zero-length packet that ends a bulk transfer */
