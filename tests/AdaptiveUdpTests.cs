@@ -104,11 +104,21 @@ namespace Tests
         }
 
         [Test]
-        public void EchoClientFailsToStartWhereNothingAnswers()
+        public void EchoClientFailsToStartWhereNothingAnswersAndReleasesItsTestSocket()
         {
-            UDPEchoClient client = new UDPEchoClient(0, "127.0.0.1", "127.0.0.1", Ports.FreeUdpPort(), 100, 200, 10);
+            UdpClient silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            UDPEchoClient client = new UDPEchoClient(0, "127.0.0.1", "127.0.0.1", ((IPEndPoint)silent.Client.LocalEndPoint).Port, 100, 200, 10);
             AUDPException e = Assert.Throws<AUDPException>(() => client.StartSession());
             Assert.That(e.ErrorCode, Is.EqualTo(1015));
+
+            // the connection test's port, seen on its pings, is closed: a datagram sent there is refused
+            IPEndPoint tester = null;
+            silent.Receive(ref tester);
+            silent.Close();
+            _udp.Connect(tester);
+            _udp.Send(new byte[1], 1);
+            SocketException refused = Assert.Throws<SocketException>(() => ReceiveNext());
+            Assert.That(refused.SocketErrorCode, Is.EqualTo(SocketError.ConnectionRefused).Or.EqualTo(SocketError.ConnectionReset));
         }
 
         [Test]

@@ -143,8 +143,9 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 		{
 			PacketInfo info = _packetHistory[IndexForSequenceNumber(sequenceNumber)];
 			// An update for a number whose slot has since been overwritten by a newer one is
-			// silently ignored.
-			if(info != null && info.SequenceNumber == sequenceNumber && info.State != PacketInfo.PacketInfoState.None)
+			// silently ignored, and so is a duplicate of a packet already received.
+			if(info != null && info.SequenceNumber == sequenceNumber && info.State != PacketInfo.PacketInfoState.None &&
+				!(info.State == PacketInfo.PacketInfoState.Received && newState == PacketInfo.PacketInfoState.Received))
 			{
 				info.SetState(newState,timestamp);
 				// Every update resets the flag, so only the Received update can leave it true.

@@ -175,14 +175,14 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 		{
 			try
 			{
-				// Initialize so we can find out when we start sending/receiving
-				this._lastPacketReceiveTime = this._sw.ElapsedMilliseconds;
-				
                 //start local
 				Start();
 				
 				//init
 				InitState();
+
+				// Initialize so we can find out when we start sending/receiving
+				this._lastPacketReceiveTime = this._sw.ElapsedMilliseconds;
 								
 				Running = true;
 				
@@ -227,7 +227,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             const int Timeout = 500; // in milliseconds
             const int MinToReceive = 1; // receive at least 1 to be considered reachable
             // The connection test opens its own socket on port 0, so the OS picks the port and the
-            // test does not disturb the main socket.
+            // test does not disturb the main socket; that socket is closed when the test ends.
             UDPConnectionTest UDPtest = new UDPConnectionTest(0, _remoteHostName, _remotePort, networkIPAddress);
 
             // start the connection test
@@ -240,6 +240,10 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             catch (ApplicationException)
             {
                 return false;
+            }
+            finally
+            {
+                UDPtest.Stop();
             }
 
             return false;

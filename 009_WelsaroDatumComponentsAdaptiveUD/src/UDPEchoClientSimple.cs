@@ -170,8 +170,8 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 
         protected override void PacketSent(UDPPacketBuffer buffer, int bytesSent)
         {
-            // This counter is incremented without the lock that guards the receive-side fields.
-            _packetsTX++;            
+            // Send completions can run at the same time, so the counter is incremented atomically.
+            Interlocked.Increment(ref _packetsTX);
         }
 
         /// <summary>
