@@ -26,6 +26,7 @@ namespace Welsaro.Components.IO.Pipes
 		/// </summary>
 		public void Start()
 		{
+			isRunning = true;
 			for (int i = 0; i < 1; i++)
 			{
 				ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFromPipe));
