@@ -32,7 +32,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// Parts 004 (logging), 007 (plug-ins) and 008 (version information).
+    /// Debug logging, the plug-in provider and version information.
     /// </summary>
     [TestFixture]
     public class ComponentTests

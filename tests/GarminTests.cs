@@ -9,7 +9,7 @@ using Welsaro.Components.GarminGPS18;
 namespace Tests
 {
     /// <summary>
-    /// Part 005 on the Garmin USB device stand-in (stubs/GarminUsb), and its packet decoders.
+    /// The Garmin GPS 18 driver on the Garmin USB device stand-in (stubs/GarminUsb), and its packet decoders.
     /// </summary>
     [TestFixture]
     public class GarminTests

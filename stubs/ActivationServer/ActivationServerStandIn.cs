@@ -1,4 +1,4 @@
-// Stand-in for the licence (activation) server that part 001's ActivationServer posts to. It holds
+// Stand-in for the licence (activation) server that com.veldelix.Activation's ActivationServer posts to. It holds
 // no licences and always refuses: every ActivationRequest, whatever its command or cipher, is
 // answered with an ActivationResponse version 1.0 whose error names an exception type of the
 // Exceptions assembly ("Namespace.Type:message"). It never answers "ok".

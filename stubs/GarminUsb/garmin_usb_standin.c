@@ -1,7 +1,7 @@
 /*
- * Stand-in for the Windows calls part 005 (GarminGPS18) makes to setupapi.dll and kernel32.dll,
+ * Stand-in for the Windows calls Welsaro.Components.GarminGPS18 makes to setupapi.dll and kernel32.dll,
  * emulating one Garmin GPS 18 USB on the interface GUID GarminGPS18.garmin_guid, as the Garmin USB
- * protocol the code speaks expects. No other device is present. Part 005's
+ * protocol the code speaks expects. No other device is present. Its
  * Welsaro.Components.GarminGPS18.dll.config maps both DLL names to this library under Mono.
  *   - the bulk-out packet-size query answers 64;
  *   - a session-start packet (type 0, id 5) is answered with type 0, id 6 on the next
