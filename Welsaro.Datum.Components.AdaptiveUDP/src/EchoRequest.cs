@@ -26,12 +26,12 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 			SessionID = sessionID;
 			SequenceNumber = sequenceNumber;
 			RequestResponseLength = requestResponsePacketLength;
-			RequestResponseCount = (ushort)requestResponsePacketCount;
+			RequestResponseCount = requestResponsePacketCount;
 		}
 		
 		public static UInt16 MessageLength
 		{
-			get{return (UInt16)14;}
+			get{return 14;}
 		}
 		
 		public UInt16 MessageType

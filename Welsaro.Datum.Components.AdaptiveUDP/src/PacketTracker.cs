@@ -8,11 +8,11 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 		/// Lowest starts at uint.MaxValue and Highest at 0 so the first sample replaces both. If no
 		/// packet is in a state, its range stays inverted.
 		/// </summary>
-		public uint LowestPacketQueued = 4294967295;
+		public uint LowestPacketQueued = uint.MaxValue;
 		public uint HighestPacketQueued = 0;
-		public uint LowestPacketSent = 4294967295;
+		public uint LowestPacketSent = uint.MaxValue;
 		public uint HighestPacketSent = 0;
-		public uint LowestPacketReceived = 4294967295;
+		public uint LowestPacketReceived = uint.MaxValue;
 		public uint HighestPacketReceived = 0;
 		public int QueuedPacketCount = 0;
 		public int SentPacketCount = 0;
@@ -252,7 +252,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 			// Calculate RTT stats
 			if(retStats.ReceivedPacketCount > 0) 
 			{
-				retStats.MeanRoundTripTime = (float)cumulativeReceiveTimes / ((float)retStats.ReceivedPacketCount);
+				retStats.MeanRoundTripTime = (float)cumulativeReceiveTimes / retStats.ReceivedPacketCount;
 				if(lastReceivedPacket != null)
 				{
 					retStats.LastRoundTripTime = (float)(lastReceivedPacket.ReceivedTime - lastReceivedPacket.SentTime);	
@@ -262,7 +262,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 			// Calculate send stats
 			if(retStats.SentPacketCount > 0)
 			{
-				retStats.MeanSendTime = (float)cumulativeSendTimes/((float)retStats.SentPacketCount);
+				retStats.MeanSendTime = (float)cumulativeSendTimes/retStats.SentPacketCount;
 				if(lastSentPacket != null)
 				{
 					retStats.LastSendTime = (float)(lastSentPacket.SentTime - lastSentPacket.QueuedTime);

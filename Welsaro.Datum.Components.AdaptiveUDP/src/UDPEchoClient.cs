@@ -3,7 +3,6 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
-using Welsaro.Datum.Components.AdaptiveUDP;
 using System.Diagnostics;
 
 namespace Welsaro.Datum.Components.AdaptiveUDP
@@ -298,9 +297,8 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 				// Keys are receive times in seconds, added in increasing order. The early break
 				// relies on enumeration following insertion order, which holds while nothing is
 				// removed.
-				foreach(double key in ServerThroughputs.Keys)
+				foreach(double keyTime in ServerThroughputs.Keys)
 				{
-					double keyTime = (double) key;
 					if(keyTime > elapsedTime)
 					{
 						break;	
@@ -346,7 +344,7 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 			pb.RemoteEndPoint = _server;
 			
 			// The request is padded to UpPacketSize bytes on the wire.
-			request.CopyToPacketBuffer(pb, (int)UpPacketSize);
+			request.CopyToPacketBuffer(pb, UpPacketSize);
 			
 			//upstream message																
 			BeforeSendingPacket(_nextSequenceNumber, UpPacketSize, numResponsePackets);				
@@ -406,9 +404,9 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
 			lock(this)
 			{
 				_messageDecoderTX.CopyFromPacketBuffer(buffer);
-				uint sequenceNumber = (uint)_messageDecoderTX.SequenceNumber;
+				uint sequenceNumber = _messageDecoderTX.SequenceNumber;
 				//stats
-				UInt32 numResponsePackets = (uint)_messageDecoderTX.RequestResponseCount;
+				UInt32 numResponsePackets = _messageDecoderTX.RequestResponseCount;
 
 				_packetTracker.SentPacket(sequenceNumber, _sw.ElapsedMilliseconds);
 							
