@@ -67,17 +67,17 @@ namespace Datum
             {
                 Datum.Properties.Settings ds = new Datum.Properties.Settings();
 
-                bool enabled5G = false;
+                bool datumLabEnabled = false;
 
                 // Both lab modes set the same flag, which only suppresses the prompt and goes
                 // straight to default settings when a server's configuration can't be fetched.
                 if (ds.EnableDatumLab5G)
                 {
-                    enabled5G = true;
+                    datumLabEnabled = true;
                 }
                 else if (ds.EnableDatumLab || ds.CustomerActivationCode.ToLower().Contains("datumlab"))
                 {
-                    enabled5G = true;
+                    datumLabEnabled = true;
                 }
 
                 string fileName = "PossibleDefaultServerConfigs.xml";
@@ -131,7 +131,7 @@ namespace Datum
                         if (!serverCfgFound)
                         {
                             // Only prompts outside lab mode, and answering No skips this server.
-                            if (!enabled5G)
+                            if (!datumLabEnabled)
                                 if (MessageBox.Show(String.Format("Error retrieving configuration file information for {0}.\n\nWould you like to continue to use this server with default settings?\nWARNING: Not all servers support default settings.\n\nSelect 'No' to continue to the next configured server.", mediaServer.Name),
                                         "Error Retrieving Configuration File", MessageBoxButtons.YesNo) == DialogResult.No)
                                 {

@@ -30,12 +30,12 @@ namespace Datum
         {
             // Adds 18 bytes to the payload, divides by 128 and by the interval in seconds; 110
             // bytes every 10 ms gives 128 / 128 / 0.01 = 100.0.
-            get { return (18 + _payloadSize) / 128.0 / ((double)_packetInterval / 1000.0); }
+            get { return (18 + _payloadSize) / 128.0 / (_packetInterval / 1000.0); }
         }
         public override string ToString()
         {
             // This text also serves as the lookup key in the name dictionary.
-            return Convert.ToDecimal((double)Rate).ToString("N1");
+            return Convert.ToDecimal(Rate).ToString("N1");
         }
     }
 

@@ -231,9 +231,9 @@ namespace Datum
                 // = 0.2 s.
                 float idealSec = (sequenceNum - 1) / packetsPerIteration * packetInterval / 1000.0f;
                 data.idealSecs.Add(idealSec);
-                data.elapsedSecs.Add((Convert.ToSingle(strings[6])));
-                data.sequenceNums.Add((sequenceNum));
-                data.throughputs.Add((Convert.ToSingle(strings[10])));
+                data.elapsedSecs.Add(Convert.ToSingle(strings[6]));
+                data.sequenceNums.Add(sequenceNum);
+                data.throughputs.Add(Convert.ToSingle(strings[10]));
 
                 if (cycles.Count <= cycleIndex)
                 {
@@ -322,14 +322,14 @@ namespace Datum
 
         public override PerformanceGrade GradePerformance(long value)
         {
-            PerformanceGrade value2;
+            PerformanceGrade grade;
             
             if (value >= target)
-                value2 = PerformanceGrade.enPass;
+                grade = PerformanceGrade.enPass;
             else
-                value2 = PerformanceGrade.enFail;
+                grade = PerformanceGrade.enFail;
 
-            return value2;
+            return grade;
         }
 
         public UdpDownloadData GetDataForCycle(int cycleIndex)

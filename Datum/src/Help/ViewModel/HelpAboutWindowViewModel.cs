@@ -31,9 +31,9 @@ namespace Datum.Help.ViewModel
         private RelayCommand _showAdditionalLicenseCommand;
         public ICommand ShowAdditionalLicenseCommand
         {
-            get { return _showAdditionalLicenseCommand ?? (_showAdditionalLicenseCommand = new RelayCommand(param => ShowAddiotionalLicensesWindow())); }
+            get { return _showAdditionalLicenseCommand ?? (_showAdditionalLicenseCommand = new RelayCommand(param => ShowAdditionalLicensesWindow())); }
         }
-        private void ShowAddiotionalLicensesWindow()
+        private void ShowAdditionalLicensesWindow()
         {
             View.LicenseFileWindow licenseFileWindow = new View.LicenseFileWindow(new LicenseFileWindowViewModel(@"License.txt", "Addional License Information"));
             licenseFileWindow.ShowDialog();
