@@ -32,15 +32,15 @@ namespace Welsaro.Components.GarminGPS18
         private const uint FILE_DEVICE_PSL = 0x00000103;
 
         // buffer method
-        private const uint METHOD_BUFFERED = 0;    // Zugriff ber Systempuffer
-        private const uint METHOD_IN_DIRECT = 1;    // direkter Zugriff (lesend)
-        private const uint METHOD_OUT_DIRECT = 2;    // direkter Zugriff (schreibend)
-        private const uint METHOD_NEITHER = 3;    // kein Zugriff auf Benutzer(adress)raum
+        private const uint METHOD_BUFFERED = 0;    // access through the system buffer
+        private const uint METHOD_IN_DIRECT = 1;    // direct access (reading)
+        private const uint METHOD_OUT_DIRECT = 2;    // direct access (writing)
+        private const uint METHOD_NEITHER = 3;    // no access to the user address space
 
         // access mode
-        private const uint FILE_ANY_ACCESS = 0; // keine bestimmte Zugriffsanforderung
-        private const uint FILE_READ_ACCESS = 1; // lesen ist notwendig
-        private const uint FILE_WRITE_ACCESS = 2; // schreiben ist notwendig
+        private const uint FILE_ANY_ACCESS = 0; // no particular access requested
+        private const uint FILE_READ_ACCESS = 1; // read access is needed
+        private const uint FILE_WRITE_ACCESS = 2; // write access is needed
 
         public static uint IOCTL_GARMIN_USB_API_VERSION = CTL_CODE(FILE_DEVICE_UNKNOWN, 0x800, METHOD_BUFFERED, FILE_ANY_ACCESS);
         public static uint IOCTL_GARMIN_USB_INTERRUPT_IN = CTL_CODE(FILE_DEVICE_UNKNOWN, 0x850, METHOD_BUFFERED, FILE_ANY_ACCESS);
@@ -239,7 +239,7 @@ namespace Welsaro.Components.GarminGPS18
         public bool Initialize()
         {
             uint n;
-            Packet_t pv = new Packet_t((byte)0, 5, 0, 0);
+            Packet_t pv = new Packet_t(0, 5, 0, 0);
             
             DevHandle = NativeDefinitions.GetDeviceHandleByGuid(garmin_guid);
             // GetDeviceHandleByGuid returns zero when no interface of the GUID is present, and
@@ -310,7 +310,7 @@ namespace Welsaro.Components.GarminGPS18
             }
             while (bytes_returned == GARMIN_USB_INTERRUPT_DATA_SIZE);
 
-            pv = new Packet_t(lb.ToArray(), lb.ToArray().Length);
+            pv = new Packet_t(lb.ToArray(), lb.Count);
             // For a type 0, ID 2 packet, the remaining data is drained through ReadFile in chunks
             // of up to 4096 bytes until a read returns nothing. The drained bytes are discarded,
             // and the packet returned is parsed again from the interrupt data.
@@ -325,7 +325,7 @@ namespace Welsaro.Components.GarminGPS18
                 }
                 while (bytes_read > 0);
 
-                return new Packet_t(lb.ToArray(), lb.ToArray().Length);
+                return new Packet_t(lb.ToArray(), lb.Count);
             }
 
             return pv;
@@ -518,7 +518,7 @@ namespace Welsaro.Components.GarminGPS18
         public struct SP_DEVICE_INTERFACE_DETAIL_DATA
         {
 
-            // IDC_HID данные о входном устройстве предоставляется в структуре SP_DEVICE_INTERFACE_DETAIL_DATA, которая содержит путь для входного устройства.
+            // IDC_HID: the input device's data is given in the SP_DEVICE_INTERFACE_DETAIL_DATA structure, which holds the input device's path.
             // ex: \\?\hid#vid_0c45&pid_710b#7&22cb70a9&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}.
             // The DevicePath is passed to the CreateFile function to retrieve a handle to the device
             public int size;
@@ -617,7 +617,7 @@ namespace Welsaro.Components.GarminGPS18
             SP_DEVICE_INTERFACE_DETAIL_DATA didd = new SP_DEVICE_INTERFACE_DETAIL_DATA();
             interfaceData.size = (uint)Marshal.SizeOf(interfaceData);
 
-            IntPtr iD = SetupDiGetClassDevs(
+            IntPtr hInfo = SetupDiGetClassDevs(
                ref dev_guid,
                0,
                IntPtr.Zero,
@@ -626,30 +626,29 @@ namespace Welsaro.Components.GarminGPS18
             do
             { // Get the device interface in this if-else
                 if (!SetupDiEnumDeviceInterfaces(
-                            iD,
+                            hInfo,
                             IntPtr.Zero,
                             ref dev_guid,
                             mm_index,
                             ref interfaceData))
                 {
-                    int er = Marshal.GetLastWin32Error();
                     no_more_devices = true;
                 }
                 else
                 {
                     // Get required size of device_interface_detailData struct
-                    SetupDiGetDeviceInterfaceDetail(iD, ref interfaceData, IntPtr.Zero, 0, ref size_needed, IntPtr.Zero);
+                    SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, IntPtr.Zero, 0, ref size_needed, IntPtr.Zero);
                     didd.size = Marshal.SizeOf(didd);
                     IntPtr iPtrDidd = Marshal.AllocHGlobal(size_needed);
                     // cbSize must be the fixed size of the detail structure, a DWORD plus one
                     // character (6 with 2-byte characters), not the size of the allocated block.
                     // Otherwise SetupDiGetDeviceInterfaceDetail rejects the buffer.
                     Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
-                    SetupDiGetDeviceInterfaceDetail(iD, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
+                    SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, iPtrDidd, size_needed, ref size_needed, IntPtr.Zero);
                     // The path string starts right after the 4-byte cbSize field.
                     IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);
-                    string mystring = Marshal.PtrToStringAuto(pDevicePathName);
-                    ar_filenames[mm_index] = mystring;
+                    string devicePath = Marshal.PtrToStringAuto(pDevicePathName);
+                    ar_filenames[mm_index] = devicePath;
                     
                     any_device = true;
                     Marshal.FreeHGlobal(iPtrDidd);
@@ -657,7 +656,7 @@ namespace Welsaro.Components.GarminGPS18
                 mm_index++;
             }
             while (!no_more_devices);
-            SetupDiDestroyDeviceInfoList(iD);
+            SetupDiDestroyDeviceInfoList(hInfo);
 
             if (any_device)
             {
@@ -668,7 +667,7 @@ namespace Welsaro.Components.GarminGPS18
 
                     // Paths are upper-cased before matching, so pid and vid must be passed in
                     // upper case to be found.
-                    string s = new string(ar_filenames[n].ToUpper().ToCharArray());
+                    string s = ar_filenames[n].ToUpper();
 
                     if (s.Contains(pid) && s.Contains(vid))
                     {
@@ -692,7 +691,7 @@ namespace Welsaro.Components.GarminGPS18
             IntPtr retHandle;
             uint mm_index = 0;
             int size_needed = 0;
-            int inList = 20; //длинна строки
+            int inList = 20; //length of string lists
             string[] ar_filenames = new string[inList];
 
             SP_DEVICE_INTERFACE_DATA interfaceData = new SP_DEVICE_INTERFACE_DATA();
@@ -713,7 +712,6 @@ namespace Welsaro.Components.GarminGPS18
                         mm_index,
                         ref interfaceData))
             {
-                int er = Marshal.GetLastWin32Error();
                 SetupDiDestroyDeviceInfoList(hInfo);
                 return IntPtr.Zero;
             }
@@ -724,14 +722,14 @@ namespace Welsaro.Components.GarminGPS18
                 didd.size = Marshal.SizeOf(didd);
                 IntPtr iPtrDidd = Marshal.AllocHGlobal(size_needed);
                 Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
-                SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
+                SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, iPtrDidd, size_needed, ref size_needed, IntPtr.Zero);
                 IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);
-                string mystring = Marshal.PtrToStringAuto(pDevicePathName);
-                ar_filenames[mm_index] = mystring;
+                string devicePath = Marshal.PtrToStringAuto(pDevicePathName);
+                ar_filenames[mm_index] = devicePath;
 
                 // Share mode None opens the device exclusively, so another open of the same path
                 // fails while this handle stays open.
-                retHandle = CreateFile(mystring, EFileAccess.GenericWrite | EFileAccess.GenericRead, EFileShare.None, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.Normal, IntPtr.Zero);
+                retHandle = CreateFile(devicePath, EFileAccess.GenericWrite | EFileAccess.GenericRead, EFileShare.None, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.Normal, IntPtr.Zero);
                 Marshal.FreeHGlobal(iPtrDidd);
 
             }
@@ -755,14 +753,13 @@ namespace Welsaro.Components.GarminGPS18
             IntPtr hfGarmin = IntPtr.Zero;
 
             string[] ar_filenames = new string[inList];
-            IntPtr[] ar_pPDevicePathName = new IntPtr[inList];
 
             SP_DEVICE_INTERFACE_DATA interfaceData = new SP_DEVICE_INTERFACE_DATA();
             SP_DEVICE_INTERFACE_DETAIL_DATA didd = new SP_DEVICE_INTERFACE_DETAIL_DATA();
 
             interfaceData.size = (uint)Marshal.SizeOf(interfaceData);
 
-            IntPtr h = SetupDiGetClassDevs(
+            IntPtr hInfo = SetupDiGetClassDevs(
                ref dev_guid,
                0,
                IntPtr.Zero,
@@ -771,27 +768,25 @@ namespace Welsaro.Components.GarminGPS18
             do
             { // Get the device interface in this if-else
                 if (!SetupDiEnumDeviceInterfaces(
-                            h,
+                            hInfo,
                             IntPtr.Zero,
                             ref dev_guid,
                             mm_index,
                             ref interfaceData))
                 {
-                    int er = Marshal.GetLastWin32Error();
                     no_more_devices = true;
                 }
                 else
                 {
                     // Get required size of device_interface_detailData struct
-                    SetupDiGetDeviceInterfaceDetail(h, ref interfaceData, IntPtr.Zero, 0, ref size_needed, IntPtr.Zero);
+                    SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, IntPtr.Zero, 0, ref size_needed, IntPtr.Zero);
                     didd.size = Marshal.SizeOf(didd);
                     IntPtr iPtrDidd = Marshal.AllocHGlobal(size_needed);
                     Marshal.WriteInt32(iPtrDidd, (4 + Marshal.SystemDefaultCharSize)); // Next two lines: write necessary cbsize to passed block of memory
-                    SetupDiGetDeviceInterfaceDetail(h, ref interfaceData, iPtrDidd, (int)size_needed, ref size_needed, IntPtr.Zero);
+                    SetupDiGetDeviceInterfaceDetail(hInfo, ref interfaceData, iPtrDidd, size_needed, ref size_needed, IntPtr.Zero);
                     IntPtr pDevicePathName = IntPtr.Add(iPtrDidd, 4);        
-                    ar_pPDevicePathName[mm_index] = pDevicePathName;
-                    string mystring = Marshal.PtrToStringAuto(pDevicePathName);
-                    ar_filenames[mm_index] = mystring;
+                    string devicePath = Marshal.PtrToStringAuto(pDevicePathName);
+                    ar_filenames[mm_index] = devicePath;
                     found = true;
 
                     Marshal.FreeHGlobal(iPtrDidd);
@@ -800,7 +795,7 @@ namespace Welsaro.Components.GarminGPS18
                 mm_index++;
             }
             while (!no_more_devices);
-            SetupDiDestroyDeviceInfoList(h);
+            SetupDiDestroyDeviceInfoList(hInfo);
 
             if (found)
             {
@@ -809,7 +804,7 @@ namespace Welsaro.Components.GarminGPS18
                     if (ar_filenames[n] == null)
                         break;
 
-                    string s = new string(ar_filenames[n].ToUpper().ToCharArray());
+                    string s = ar_filenames[n].ToUpper();
 
                     if (s.Contains(pid) && s.Contains(vid))
                     {
