@@ -12,11 +12,11 @@ namespace Welsaro.Components.VersionInformation
 
         static public string ProductDescription()
         {
-            Assembly SplashAssembly = Assembly.GetEntryAssembly();
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
             Type AttType = typeof(AssemblyDescriptionAttribute);
             // Only attributes declared directly on the assembly are read; when none is declared
             // the method returns an empty string.
-            Object[] AttArray = SplashAssembly.GetCustomAttributes(AttType, false);
+            Object[] AttArray = entryAssembly.GetCustomAttributes(AttType, false);
             if (AttArray.Length != 0)
             {
                 AssemblyDescriptionAttribute myAttribute;
@@ -35,14 +35,14 @@ namespace Welsaro.Components.VersionInformation
         static public string ProductName()
 
         {
-            return (Assembly.GetEntryAssembly().GetName().Name.ToString());
+            return (Assembly.GetEntryAssembly().GetName().Name);
         }
 
         static public string ProductTitle()
         {
-            Assembly SplashAssembly = Assembly.GetEntryAssembly();
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
             Type AttType = typeof(AssemblyTitleAttribute);
-            Object[] AttArray = SplashAssembly.GetCustomAttributes(AttType, false);
+            Object[] AttArray = entryAssembly.GetCustomAttributes(AttType, false);
             if (AttArray.Length != 0)
             {
                 AssemblyTitleAttribute myAttribute;
@@ -55,7 +55,6 @@ namespace Welsaro.Components.VersionInformation
 
         static public string ProductId()
         {
-            Assembly SplashAssembly = Assembly.GetEntryAssembly();
             return (ProductTitle() + " Version " + ProductVersion());
         }
     }
