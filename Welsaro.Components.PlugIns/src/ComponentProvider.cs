@@ -1,4 +1,3 @@
-using Welsaro.Components.PlugIns;
 using Unity;
 using Microsoft.Practices.Unity.Configuration;
 using System;
@@ -49,7 +48,7 @@ namespace Welsaro.Components.PlugIns
             {
                 // Any resolution failure, such as an unregistered name or a failing constructor,
                 // is swallowed, and the caller gets null instead.
-                value = (object)container.Resolve<T>(name);
+                value = container.Resolve<T>(name);
                 return value;
             }
             catch (Exception)
