@@ -45,7 +45,7 @@ namespace Welsaro.Components.IO.Pipes
 			stopClientStream.Close();
 		}
 
-		private void ReadStringFromPipe(object whatever)
+		private void ReadStringFromPipe(object state)
 		{
 			Decoder decoder = UTF8Encoding.UTF8.GetDecoder();
 			byte[] buffer = new byte[messageSize];
@@ -74,7 +74,7 @@ namespace Welsaro.Components.IO.Pipes
 			}
 		}
 
-		private void ReadFromPipe(object whatever)
+		private void ReadFromPipe(object state)
 		{
 			byte[] buffer = new byte[messageSize];
 			using (NamedPipeServerStream serverPipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
