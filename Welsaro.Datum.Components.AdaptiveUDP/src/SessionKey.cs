@@ -49,10 +49,10 @@ namespace Welsaro.Datum.Components.AdaptiveUDP
             if (Object.ReferenceEquals(this, obj))
                 return true;
 
-            SessionKey b2 = (SessionKey)obj;
+            SessionKey other = (SessionKey)obj;
 
             // _endPoint must be non-null here, or this comparison throws NullReferenceException.
-            return _endPoint.Equals(b2._endPoint) && _sessionID == b2._sessionID;
+            return _endPoint.Equals(other._endPoint) && _sessionID == other._sessionID;
         }
 
     }
